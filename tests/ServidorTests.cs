@@ -83,6 +83,8 @@ public class ServidorTests
     {
         Enviar(Reporte("ID2", "clave2"));
         Enviar(Consulta("ID2", "clave2", "25", "7", "45"));
+        // el servidor responde al usuario antes de guardar sus valores
+        SpinWait.SpinUntil(() => AsynchronousSocketListener.Modulo2SetMinutos == "45", 5000);
 
         Assert.Equal("25$7%45&", Texto(Enviar(Reporte("ID2", "clave2"))));
         // luego el modulo vuelve a mandar con sus propios valores
@@ -111,6 +113,7 @@ public class ServidorTests
         // la foto llega entera, y la consulta del usuario tambien espera a su final
         byte[] consulta = Consulta("ID4", "clave4", "25", "7", "45");
         Assert.Equal(Estado, Enviar(consulta.Take(consulta.Length - 6).ToArray(), Bytes("<EOF5>")));
+        SpinWait.SpinUntil(() => AsynchronousSocketListener.Modulo4SetMinutos == "45", 5000);
         Assert.Equal("25$7%45&", Texto(Enviar(Reporte("ID4", "clave4"))));
     }
 }
