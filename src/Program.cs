@@ -50,6 +50,9 @@ public class AsynchronousSocketListener
 
     public static byte[] DataToSend = new byte[65000];
 
+    // cerrojo del buffer de envio y de los datos de los modulos, compartidos por todos los threads
+    static readonly object BloqueoDatos = new object();
+
     // todos los threads utilizan este manejador de eventos.
     public static ManualResetEvent allDone = new ManualResetEvent(false);
 
@@ -171,6 +174,8 @@ public class AsynchronousSocketListener
                 //transformamos los bytes recibidos en un objeto String y nos quedamos con la primera parte de la information
                 content = encoding.GetString(bytesRead);
 
+                //un solo cliente a la vez lee y escribe los datos de los modulos y el buffer de envio
+                lock (BloqueoDatos)
                 //preguntamos si es el termostato USUARIO el que se esta comunicando
                 if (content.Contains("USUARIO") && content.Contains("<EOF5>"))
                 {
@@ -291,6 +296,10 @@ public class AsynchronousSocketListener
                                 Console.WriteLine("La clave envida por el USUARIO es incorrecta.");
                             }
                             break;
+                        default:
+                            //ID desconocido: cerramos la conexion con el cliente
+                            handler.Close();
+                            break;
                     }
                 }
                 //preguntamos si es el termostato HARDWARE el que se esta comunicando
@@ -298,10 +307,19 @@ public class AsynchronousSocketListener
                 {
                     //Obtenemos el ID del cliente
                     ReciveIDModulo = content.Substring(content.IndexOf(":") + 1, content.IndexOf("<EOF1>") - (content.IndexOf(":") + 1));
+                    //obtenemos la clave del MODULO
+                    ReceivedPass = content.Substring(content.IndexOf("<EOF1>") + 6, content.IndexOf("<EOF2>") - (content.IndexOf("<EOF1>") + 6));
                     //realizamos la comparación que ID de cliente es el que se a comunicado
                     switch (ReciveIDModulo)
                     {
                         case "ID1":
+                            //si el modulo ya nos dio su clave, solo aceptamos mensajes con esa misma clave
+                            if (Modulo1Password != null && ReceivedPass != Modulo1Password)
+                            {
+                                Send(handler, encoding.GetBytes("Clave incorrecta! Vuelva a introducir la clave.<EOF1>"));
+                                Console.WriteLine("La clave envida por el MODULO es incorrecta.");
+                                break;
+                            }
                             //Obtenemos la clave, la temperatura real, y por ultimo obtenemos el id
                             Modulo1Password = content.Substring(content.IndexOf("<EOF1>") + 6, content.IndexOf("<EOF2>") - (content.IndexOf("<EOF1>") + 6));
                             Modulo1Treal = content.Substring(content.IndexOf("<EOF2>") + 6, content.IndexOf("<EOF3>") - (content.IndexOf("<EOF2>") + 6));
@@ -333,10 +351,10 @@ public class AsynchronousSocketListener
                             //revisamos la extracción del tamaño de la foto en bytes
                             int InitialEOF6 = bytesRead.Length - 6;
                             int FinalEOF6 = content.IndexOf("<EOF6>") + 6;
+                            //extraemos un arreglo de bytes correspondiente al buffer que recibimos que corresponde a la foto
+                            Buffer.BlockCopy((byte[])bytesRead,FinalEOF6, Modulo1Foto, 0, InitialEOF6 - FinalEOF6);
                             Modulo1LengthFoto = InitialEOF6 - FinalEOF6;
                             Console.WriteLine("Tamaño de foto: " + Convert.ToString(Modulo1LengthFoto) + " bytes");
-                            //extraemos un arreglo de bytes correspondiente al buffer que recibimos que corresponde a la foto
-                            Buffer.BlockCopy((byte[])bytesRead,FinalEOF6, Modulo1Foto, 0, Modulo1LengthFoto);
 
                             Console.WriteLine("El numero de ID recibido del MODULO es '" + ReciveIDModulo + "'\nEl password recibido del MODULO es: ********\nLa temperatura real recibida del MODULO es: " + Modulo1Treal);
 
@@ -346,6 +364,13 @@ public class AsynchronousSocketListener
                             Send(handler, BytesToSend10);
                             break;
                         case "ID2":
+                            //si el modulo ya nos dio su clave, solo aceptamos mensajes con esa misma clave
+                            if (Modulo2Password != null && ReceivedPass != Modulo2Password)
+                            {
+                                Send(handler, encoding.GetBytes("Clave incorrecta! Vuelva a introducir la clave.<EOF1>"));
+                                Console.WriteLine("La clave envida por el MODULO es incorrecta.");
+                                break;
+                            }
                             //Obtenemos la clave, la temperatura real, y por ultimo obtenemos el id
                             Modulo2Password = content.Substring(content.IndexOf("<EOF1>") + 6, content.IndexOf("<EOF2>") - (content.IndexOf("<EOF1>") + 6));
                             Modulo2Treal = content.Substring(content.IndexOf("<EOF2>") + 6, content.IndexOf("<EOF3>") - (content.IndexOf("<EOF2>") + 6));
@@ -377,10 +402,10 @@ public class AsynchronousSocketListener
                             //revisamos la extracción del tamaño de la foto en bytes
                             InitialEOF6 = bytesRead.Length - 6;
                             FinalEOF6 = content.IndexOf("<EOF6>") + 6;
+                            //extraemos un arreglo de bytes correspondiente al buffer que recibimos que corresponde a la foto
+                            Buffer.BlockCopy((byte[])bytesRead, FinalEOF6, Modulo2Foto, 0, InitialEOF6 - FinalEOF6);
                             Modulo2LengthFoto = InitialEOF6 - FinalEOF6;
                             Console.WriteLine("Tamaño de foto: " + Convert.ToString(Modulo2LengthFoto) + " bytes");
-                            //extraemos un arreglo de bytes correspondiente al buffer que recibimos que corresponde a la foto
-                            Buffer.BlockCopy((byte[])bytesRead, FinalEOF6, Modulo2Foto, 0, Modulo2LengthFoto);
 
                             Console.WriteLine("El numero de ID recibido del MODULO es '" + ReciveIDModulo + "'\nEl password recibido del MODULO es: ********\nLa temperatura real recibida del MODULO es: " + Modulo2Treal);
 
@@ -390,6 +415,13 @@ public class AsynchronousSocketListener
                             Send(handler, BytesToSend20);
                             break;
                         case "ID3":
+                            //si el modulo ya nos dio su clave, solo aceptamos mensajes con esa misma clave
+                            if (Modulo3Password != null && ReceivedPass != Modulo3Password)
+                            {
+                                Send(handler, encoding.GetBytes("Clave incorrecta! Vuelva a introducir la clave.<EOF1>"));
+                                Console.WriteLine("La clave envida por el MODULO es incorrecta.");
+                                break;
+                            }
                             //Obtenemos la clave, la temperatura real, y por ultimo obtenemos el id
                             Modulo3Password = content.Substring(content.IndexOf("<EOF1>") + 6, content.IndexOf("<EOF2>") - (content.IndexOf("<EOF1>") + 6));
                             Modulo3Treal = content.Substring(content.IndexOf("<EOF2>") + 6, content.IndexOf("<EOF3>") - (content.IndexOf("<EOF2>") + 6));
@@ -421,10 +453,10 @@ public class AsynchronousSocketListener
                             //revisamos la extracción del tamaño de la foto en bytes
                             InitialEOF6 = bytesRead.Length - 6;
                             FinalEOF6 = content.IndexOf("<EOF6>") + 6;
+                            //extraemos un arreglo de bytes correspondiente al buffer que recibimos que corresponde a la foto
+                            Buffer.BlockCopy((byte[])bytesRead, FinalEOF6, Modulo3Foto, 0, InitialEOF6 - FinalEOF6);
                             Modulo3LengthFoto = InitialEOF6 - FinalEOF6;
                             Console.WriteLine("Tamaño de foto: " + Convert.ToString(Modulo3LengthFoto) + " bytes");
-                            //extraemos un arreglo de bytes correspondiente al buffer que recibimos que corresponde a la foto
-                            Buffer.BlockCopy((byte[])bytesRead, FinalEOF6, Modulo3Foto, 0, Modulo3LengthFoto);
 
                             Console.WriteLine("El numero de ID recibido del MODULO es '" + ReciveIDModulo + "'\nEl password recibido del MODULO es: ********\nLa temperatura real recibida del MODULO es: " + Modulo3Treal);
 
@@ -434,6 +466,13 @@ public class AsynchronousSocketListener
                             Send(handler, BytesToSend30);
                             break;
                         case "ID4":
+                            //si el modulo ya nos dio su clave, solo aceptamos mensajes con esa misma clave
+                            if (Modulo4Password != null && ReceivedPass != Modulo4Password)
+                            {
+                                Send(handler, encoding.GetBytes("Clave incorrecta! Vuelva a introducir la clave.<EOF1>"));
+                                Console.WriteLine("La clave envida por el MODULO es incorrecta.");
+                                break;
+                            }
                             //Obtenemos la clave, la temperatura real, y por ultimo obtenemos el id
                             Modulo4Password = content.Substring(content.IndexOf("<EOF1>") + 6, content.IndexOf("<EOF2>") - (content.IndexOf("<EOF1>") + 6));
                             Modulo4Treal = content.Substring(content.IndexOf("<EOF2>") + 6, content.IndexOf("<EOF3>") - (content.IndexOf("<EOF2>") + 6));
@@ -465,10 +504,10 @@ public class AsynchronousSocketListener
                             //revisamos la extracción del tamaño de la foto en bytes
                             InitialEOF6 = bytesRead.Length - 6;
                             FinalEOF6 = content.IndexOf("<EOF6>") + 6;
+                            //extraemos un arreglo de bytes correspondiente al buffer que recibimos que corresponde a la foto
+                            Buffer.BlockCopy((byte[])bytesRead, FinalEOF6, Modulo4Foto, 0, InitialEOF6 - FinalEOF6);
                             Modulo4LengthFoto = InitialEOF6 - FinalEOF6;
                             Console.WriteLine("Tamaño de foto: " + Convert.ToString(Modulo4LengthFoto) + " bytes");
-                            //extraemos un arreglo de bytes correspondiente al buffer que recibimos que corresponde a la foto
-                            Buffer.BlockCopy((byte[])bytesRead, FinalEOF6, Modulo4Foto, 0, Modulo4LengthFoto);
 
                             Console.WriteLine("El numero de ID recibido del MODULO es '" + ReciveIDModulo + "'\nEl password recibido del MODULO es: ********\nLa temperatura real recibida del MODULO es: " + Modulo4Treal);
 
@@ -478,6 +517,13 @@ public class AsynchronousSocketListener
                             Send(handler, BytesToSend40);
                             break;
                         case "ID5":
+                            //si el modulo ya nos dio su clave, solo aceptamos mensajes con esa misma clave
+                            if (Modulo5Password != null && ReceivedPass != Modulo5Password)
+                            {
+                                Send(handler, encoding.GetBytes("Clave incorrecta! Vuelva a introducir la clave.<EOF1>"));
+                                Console.WriteLine("La clave envida por el MODULO es incorrecta.");
+                                break;
+                            }
                             //Obtenemos la clave, la temperatura real, y por ultimo obtenemos el id
                             Modulo5Password = content.Substring(content.IndexOf("<EOF1>") + 6, content.IndexOf("<EOF2>") - (content.IndexOf("<EOF1>") + 6));
                             Modulo5Treal = content.Substring(content.IndexOf("<EOF2>") + 6, content.IndexOf("<EOF3>") - (content.IndexOf("<EOF2>") + 6));
@@ -509,10 +555,10 @@ public class AsynchronousSocketListener
                             //revisamos la extracción del tamaño de la foto en bytes
                             InitialEOF6 = bytesRead.Length - 6;
                             FinalEOF6 = content.IndexOf("<EOF6>") + 6;
+                            //extraemos un arreglo de bytes correspondiente al buffer que recibimos que corresponde a la foto
+                            Buffer.BlockCopy((byte[])bytesRead, FinalEOF6, Modulo5Foto, 0, InitialEOF6 - FinalEOF6);
                             Modulo5LengthFoto = InitialEOF6 - FinalEOF6;
                             Console.WriteLine("Tamaño de foto: " + Convert.ToString(Modulo5LengthFoto) + " bytes");
-                            //extraemos un arreglo de bytes correspondiente al buffer que recibimos que corresponde a la foto
-                            Buffer.BlockCopy((byte[])bytesRead, FinalEOF6, Modulo5Foto, 0, Modulo5LengthFoto);
 
                             Console.WriteLine("El numero de ID recibido del MODULO es '" + ReciveIDModulo + "'\nEl password recibido del MODULO es: ********\nLa temperatura real recibida del MODULO es: " + Modulo5Treal);
 
@@ -520,6 +566,10 @@ public class AsynchronousSocketListener
                             byte[] BytesToSend50 = new byte[Encoding.UTF8.GetBytes(ReceivedSetTconsig + "$" + Modulo5Horas + "%" + Modulo5Minutos + "&").Length];
                             Buffer.BlockCopy(DataToSend, 0, BytesToSend50, 0, BytesToSend50.Length);
                             Send(handler, BytesToSend50);
+                            break;
+                        default:
+                            //ID desconocido: cerramos la conexion con el cliente
+                            handler.Close();
                             break;
                     }
                     
@@ -534,10 +584,17 @@ public class AsynchronousSocketListener
                 }
 
             }
+            else
+            {
+                // el cliente cerro la conexion sin completar el mensaje
+                handler.Close();
+            }
         }
         catch (Exception e2)
         {
             Console.WriteLine(e2.ToString());
+            // el mensaje no se pudo procesar: cerramos la conexion con el cliente
+            handler.Close();
         }
     }
 

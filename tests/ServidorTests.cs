@@ -67,7 +67,7 @@ public class ServidorTests
     [InlineData("ID5")]
     public void ElModuloRecibeSuConsignaYHora(string id)
     {
-        Assert.Equal("22$10%30&", Texto(Enviar(Reporte(id, "clave" + id))));
+        Assert.Equal("22$10%30&", Texto(Enviar(Reporte(id, "clave" + id.Substring(2)))));
     }
 
     [Fact]
@@ -83,8 +83,6 @@ public class ServidorTests
     {
         Enviar(Reporte("ID2", "clave2"));
         Enviar(Consulta("ID2", "clave2", "25", "7", "45"));
-        // el servidor responde al usuario antes de guardar sus valores
-        SpinWait.SpinUntil(() => AsynchronousSocketListener.Modulo2SetMinutos == "45", 5000);
 
         Assert.Equal("25$7%45&", Texto(Enviar(Reporte("ID2", "clave2"))));
         // luego el modulo vuelve a mandar con sus propios valores
@@ -95,6 +93,8 @@ public class ServidorTests
     public void ClaveIncorrecta()
     {
         Enviar(Reporte("ID3", "clave3"));
+        // otro cliente que se hace pasar por el modulo con otra clave no la cambia
+        Assert.Equal("Clave incorrecta! Vuelva a introducir la clave.<EOF1>", Texto(Enviar(Reporte("ID3", "otra"))));
         Assert.Equal("Clave incorrecta! Vuelva a introducir la clave.<EOF1>", Texto(Enviar(Consulta("ID3", "otra", "25", "7", "45"))));
 
         // como en un servidor recien arrancado, el modulo ID5 aun no ha reportado
@@ -113,7 +113,6 @@ public class ServidorTests
         // la foto llega entera, y la consulta del usuario tambien espera a su final
         byte[] consulta = Consulta("ID4", "clave4", "25", "7", "45");
         Assert.Equal(Estado, Enviar(consulta.Take(consulta.Length - 6).ToArray(), Bytes("<EOF5>")));
-        SpinWait.SpinUntil(() => AsynchronousSocketListener.Modulo4SetMinutos == "45", 5000);
         Assert.Equal("25$7%45&", Texto(Enviar(Reporte("ID4", "clave4"))));
     }
 }
