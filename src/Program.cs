@@ -191,7 +191,7 @@ public class AsynchronousSocketListener
                     //comparamos con que ID de termostato, se esta comunicando el termostrato HARDWARE
                     switch (ReciveIDCliente)
                     {
-                        case "ID1":
+                        case Modulo1ID:
                             if (ReceivedPass == Modulo1Password)
                             {
                                 //si la clave es correcta, enviamos los Bytes de la tempertura real al termostato usuario
@@ -212,7 +212,7 @@ public class AsynchronousSocketListener
                                 Console.WriteLine("La clave envida por el USUARIO es incorrecta.");
                             }
                             break;
-                        case "ID2":
+                        case Modulo2ID:
                             if (ReceivedPass == Modulo2Password)
                             {
                                 //si la clave es correcta, enviamos los Bytes de la tempertura real al termostato usuario
@@ -233,7 +233,7 @@ public class AsynchronousSocketListener
                                 Console.WriteLine("La clave envida por el USUARIO es incorrecta.");
                             }
                             break;
-                        case "ID3":
+                        case Modulo3ID:
                             if (ReceivedPass == Modulo3Password)
                             {
                                 //si la clave es correcta, enviamos los Bytes de la tempertura real al termostato usuario
@@ -254,7 +254,7 @@ public class AsynchronousSocketListener
                                 Console.WriteLine("La clave envida por el USUARIO es incorrecta.");
                             }
                             break;
-                        case "ID4":
+                        case Modulo4ID:
                             if (ReceivedPass == Modulo4Password)
                             {
                                 //si la clave es correcta, enviamos los Bytes de la tempertura real al termostato usuario
@@ -275,7 +275,7 @@ public class AsynchronousSocketListener
                                 Console.WriteLine("La clave envida por el USUARIO es incorrecta.");
                             }
                             break;
-                        case "ID5":
+                        case Modulo5ID:
                             if (ReceivedPass == Modulo5Password)
                             {
                                 //si la clave es correcta, enviamos los Bytes de la tempertura real al termostato usuario
@@ -312,7 +312,7 @@ public class AsynchronousSocketListener
                     //realizamos la comparación que ID de cliente es el que se a comunicado
                     switch (ReciveIDModulo)
                     {
-                        case "ID1":
+                        case Modulo1ID:
                             //si el modulo ya nos dio su clave, solo aceptamos mensajes con esa misma clave
                             if (Modulo1Password != null && ReceivedPass != Modulo1Password)
                             {
@@ -363,7 +363,7 @@ public class AsynchronousSocketListener
                             Buffer.BlockCopy(DataToSend, 0, BytesToSend10, 0, BytesToSend10.Length);
                             Send(handler, BytesToSend10);
                             break;
-                        case "ID2":
+                        case Modulo2ID:
                             //si el modulo ya nos dio su clave, solo aceptamos mensajes con esa misma clave
                             if (Modulo2Password != null && ReceivedPass != Modulo2Password)
                             {
@@ -414,7 +414,7 @@ public class AsynchronousSocketListener
                             Buffer.BlockCopy(DataToSend, 0, BytesToSend20, 0, BytesToSend20.Length);
                             Send(handler, BytesToSend20);
                             break;
-                        case "ID3":
+                        case Modulo3ID:
                             //si el modulo ya nos dio su clave, solo aceptamos mensajes con esa misma clave
                             if (Modulo3Password != null && ReceivedPass != Modulo3Password)
                             {
@@ -465,7 +465,7 @@ public class AsynchronousSocketListener
                             Buffer.BlockCopy(DataToSend, 0, BytesToSend30, 0, BytesToSend30.Length);
                             Send(handler, BytesToSend30);
                             break;
-                        case "ID4":
+                        case Modulo4ID:
                             //si el modulo ya nos dio su clave, solo aceptamos mensajes con esa misma clave
                             if (Modulo4Password != null && ReceivedPass != Modulo4Password)
                             {
@@ -516,7 +516,7 @@ public class AsynchronousSocketListener
                             Buffer.BlockCopy(DataToSend, 0, BytesToSend40, 0, BytesToSend40.Length);
                             Send(handler, BytesToSend40);
                             break;
-                        case "ID5":
+                        case Modulo5ID:
                             //si el modulo ya nos dio su clave, solo aceptamos mensajes con esa misma clave
                             if (Modulo5Password != null && ReceivedPass != Modulo5Password)
                             {
