@@ -352,7 +352,7 @@ public class AsynchronousSocketListener
                             int InitialEOF6 = bytesRead.Length - 6;
                             int FinalEOF6 = content.IndexOf("<EOF6>") + 6;
                             //extraemos un arreglo de bytes correspondiente al buffer que recibimos que corresponde a la foto
-                            Buffer.BlockCopy((byte[])bytesRead,FinalEOF6, Modulo1Foto, 0, InitialEOF6 - FinalEOF6);
+                            Buffer.BlockCopy(bytesRead,FinalEOF6, Modulo1Foto, 0, InitialEOF6 - FinalEOF6);
                             Modulo1LengthFoto = InitialEOF6 - FinalEOF6;
                             Console.WriteLine("Tamaño de foto: " + Convert.ToString(Modulo1LengthFoto) + " bytes");
 
@@ -403,7 +403,7 @@ public class AsynchronousSocketListener
                             InitialEOF6 = bytesRead.Length - 6;
                             FinalEOF6 = content.IndexOf("<EOF6>") + 6;
                             //extraemos un arreglo de bytes correspondiente al buffer que recibimos que corresponde a la foto
-                            Buffer.BlockCopy((byte[])bytesRead, FinalEOF6, Modulo2Foto, 0, InitialEOF6 - FinalEOF6);
+                            Buffer.BlockCopy(bytesRead, FinalEOF6, Modulo2Foto, 0, InitialEOF6 - FinalEOF6);
                             Modulo2LengthFoto = InitialEOF6 - FinalEOF6;
                             Console.WriteLine("Tamaño de foto: " + Convert.ToString(Modulo2LengthFoto) + " bytes");
 
@@ -454,7 +454,7 @@ public class AsynchronousSocketListener
                             InitialEOF6 = bytesRead.Length - 6;
                             FinalEOF6 = content.IndexOf("<EOF6>") + 6;
                             //extraemos un arreglo de bytes correspondiente al buffer que recibimos que corresponde a la foto
-                            Buffer.BlockCopy((byte[])bytesRead, FinalEOF6, Modulo3Foto, 0, InitialEOF6 - FinalEOF6);
+                            Buffer.BlockCopy(bytesRead, FinalEOF6, Modulo3Foto, 0, InitialEOF6 - FinalEOF6);
                             Modulo3LengthFoto = InitialEOF6 - FinalEOF6;
                             Console.WriteLine("Tamaño de foto: " + Convert.ToString(Modulo3LengthFoto) + " bytes");
 
@@ -505,7 +505,7 @@ public class AsynchronousSocketListener
                             InitialEOF6 = bytesRead.Length - 6;
                             FinalEOF6 = content.IndexOf("<EOF6>") + 6;
                             //extraemos un arreglo de bytes correspondiente al buffer que recibimos que corresponde a la foto
-                            Buffer.BlockCopy((byte[])bytesRead, FinalEOF6, Modulo4Foto, 0, InitialEOF6 - FinalEOF6);
+                            Buffer.BlockCopy(bytesRead, FinalEOF6, Modulo4Foto, 0, InitialEOF6 - FinalEOF6);
                             Modulo4LengthFoto = InitialEOF6 - FinalEOF6;
                             Console.WriteLine("Tamaño de foto: " + Convert.ToString(Modulo4LengthFoto) + " bytes");
 
@@ -556,7 +556,7 @@ public class AsynchronousSocketListener
                             InitialEOF6 = bytesRead.Length - 6;
                             FinalEOF6 = content.IndexOf("<EOF6>") + 6;
                             //extraemos un arreglo de bytes correspondiente al buffer que recibimos que corresponde a la foto
-                            Buffer.BlockCopy((byte[])bytesRead, FinalEOF6, Modulo5Foto, 0, InitialEOF6 - FinalEOF6);
+                            Buffer.BlockCopy(bytesRead, FinalEOF6, Modulo5Foto, 0, InitialEOF6 - FinalEOF6);
                             Modulo5LengthFoto = InitialEOF6 - FinalEOF6;
                             Console.WriteLine("Tamaño de foto: " + Convert.ToString(Modulo5LengthFoto) + " bytes");
 
@@ -600,9 +600,8 @@ public class AsynchronousSocketListener
 
     private static void Send(Socket handler, byte[] data)
     {
-        byte[] byteData = data;
         // Comenzar el envio de los datos de manera asincrona al cliente
-        handler.BeginSend(byteData, 0, byteData.Length, 0,
+        handler.BeginSend(data, 0, data.Length, 0,
             new AsyncCallback(SendCallback), handler);
     }
 
