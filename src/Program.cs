@@ -160,13 +160,13 @@ public class AsynchronousSocketListener
             // Realizamos la lectura del buffer en el socket
             // del estado, esto me debera retornar los bytes
             // leidos del cliente
-            int bytesRead2 = handler.EndReceive(ar);
-            if (bytesRead2 > 0)
+            int bytesLeidos = handler.EndReceive(ar);
+            if (bytesLeidos > 0)
             {
                 // la variable de memorystream, es necesaria, para poder alojar el buffer de recepcion
                 // en caso de no realizar esto, no podriamos recibir todos los bytes que el cliente mando
                 // y muchos de ellos, se perderan.
-                state.MyStream.Write(state.buffer, 0, bytesRead2);
+                state.MyStream.Write(state.buffer, 0, bytesLeidos);
 
                 //transferimos los bytes recibidos, ya en el objeto state.MyStream, esto lo copiamos a un arreglo de bytes
                 bytesRead = state.MyStream.ToArray();
