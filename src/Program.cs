@@ -321,7 +321,7 @@ public class AsynchronousSocketListener
                                 break;
                             }
                             //Obtenemos la clave, la temperatura real, y por ultimo obtenemos el id
-                            Modulo1Password = content.Substring(content.IndexOf("<EOF1>") + 6, content.IndexOf("<EOF2>") - (content.IndexOf("<EOF1>") + 6));
+                            Modulo1Password = ReceivedPass;
                             Modulo1Treal = content.Substring(content.IndexOf("<EOF2>") + 6, content.IndexOf("<EOF3>") - (content.IndexOf("<EOF2>") + 6));
                             Modulo1Horas = content.Substring(content.IndexOf("<EOF4>") + 6, content.IndexOf("<EOF5>") - (content.IndexOf("<EOF4>") + 6));
                             Modulo1Minutos = content.Substring(content.IndexOf("<EOF5>") + 6, content.IndexOf("<EOF6>") - (content.IndexOf("<EOF5>") + 6));
@@ -372,7 +372,7 @@ public class AsynchronousSocketListener
                                 break;
                             }
                             //Obtenemos la clave, la temperatura real, y por ultimo obtenemos el id
-                            Modulo2Password = content.Substring(content.IndexOf("<EOF1>") + 6, content.IndexOf("<EOF2>") - (content.IndexOf("<EOF1>") + 6));
+                            Modulo2Password = ReceivedPass;
                             Modulo2Treal = content.Substring(content.IndexOf("<EOF2>") + 6, content.IndexOf("<EOF3>") - (content.IndexOf("<EOF2>") + 6));
                             Modulo2Horas = content.Substring(content.IndexOf("<EOF4>") + 6, content.IndexOf("<EOF5>") - (content.IndexOf("<EOF4>") + 6));
                             Modulo2Minutos = content.Substring(content.IndexOf("<EOF5>") + 6, content.IndexOf("<EOF6>") - (content.IndexOf("<EOF5>") + 6));
@@ -423,7 +423,7 @@ public class AsynchronousSocketListener
                                 break;
                             }
                             //Obtenemos la clave, la temperatura real, y por ultimo obtenemos el id
-                            Modulo3Password = content.Substring(content.IndexOf("<EOF1>") + 6, content.IndexOf("<EOF2>") - (content.IndexOf("<EOF1>") + 6));
+                            Modulo3Password = ReceivedPass;
                             Modulo3Treal = content.Substring(content.IndexOf("<EOF2>") + 6, content.IndexOf("<EOF3>") - (content.IndexOf("<EOF2>") + 6));
                             Modulo3Horas = content.Substring(content.IndexOf("<EOF4>") + 6, content.IndexOf("<EOF5>") - (content.IndexOf("<EOF4>") + 6));
                             Modulo3Minutos = content.Substring(content.IndexOf("<EOF5>") + 6, content.IndexOf("<EOF6>") - (content.IndexOf("<EOF5>") + 6));
@@ -474,7 +474,7 @@ public class AsynchronousSocketListener
                                 break;
                             }
                             //Obtenemos la clave, la temperatura real, y por ultimo obtenemos el id
-                            Modulo4Password = content.Substring(content.IndexOf("<EOF1>") + 6, content.IndexOf("<EOF2>") - (content.IndexOf("<EOF1>") + 6));
+                            Modulo4Password = ReceivedPass;
                             Modulo4Treal = content.Substring(content.IndexOf("<EOF2>") + 6, content.IndexOf("<EOF3>") - (content.IndexOf("<EOF2>") + 6));
                             Modulo4Horas = content.Substring(content.IndexOf("<EOF4>") + 6, content.IndexOf("<EOF5>") - (content.IndexOf("<EOF4>") + 6));
                             Modulo4Minutos = content.Substring(content.IndexOf("<EOF5>") + 6, content.IndexOf("<EOF6>") - (content.IndexOf("<EOF5>") + 6));
@@ -525,7 +525,7 @@ public class AsynchronousSocketListener
                                 break;
                             }
                             //Obtenemos la clave, la temperatura real, y por ultimo obtenemos el id
-                            Modulo5Password = content.Substring(content.IndexOf("<EOF1>") + 6, content.IndexOf("<EOF2>") - (content.IndexOf("<EOF1>") + 6));
+                            Modulo5Password = ReceivedPass;
                             Modulo5Treal = content.Substring(content.IndexOf("<EOF2>") + 6, content.IndexOf("<EOF3>") - (content.IndexOf("<EOF2>") + 6));
                             Modulo5Horas = content.Substring(content.IndexOf("<EOF4>") + 6, content.IndexOf("<EOF5>") - (content.IndexOf("<EOF4>") + 6));
                             Modulo5Minutos = content.Substring(content.IndexOf("<EOF5>") + 6, content.IndexOf("<EOF6>") - (content.IndexOf("<EOF5>") + 6));
